@@ -1,0 +1,25 @@
+using Melrinix.GLog.Models;
+using Melrinix.GLog.Repositories;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace Melrinix.GLog.Services
+{
+    public interface IGLogService
+    {
+        void Insert(IGLog gLog);
+        void InsertBulk(IEnumerable<IGLog> gLogs);
+        void InserMelrinixError(Exception ex);
+        void InsertFormOpenned(string formName);
+        void InsertFormClosed(string formName);
+        void InsertInfoMessages(string name, string message);
+        void Delete(long[] ids);
+        void LoginLog(int usersCount, double width, double height, int donglesNumber);
+        IGLog GetScreenLog(double width, double height);
+        IGLog GetUsersLog(int usersCount);
+        IGLog GetDonglesNumberLog(int donglesNumber);
+        IGLog[] GetByLimit();
+        Task Upload();
+    }
+}
