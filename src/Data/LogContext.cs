@@ -18,7 +18,7 @@ namespace Melrinix.GLog.Data
         public DbSet<Models.GLog> GLog { get; set; }
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            string baseAddress = "Data Source=dbserver.example\\LOGSQL;Initial Catalog=" + _dbName + ";Persist Security Info=True;User ID = <user>; Password = <password>;";
+            string baseAddress = "Data Source=" + GetServerName() + ";Initial Catalog=" + _dbName + ";Persist Security Info=True;User ID = <user>; Password = <password>;";
             optionsBuilder.UseSqlServer(baseAddress);
         }
 

@@ -1,4 +1,4 @@
-using Melrinix.GLog.Utilities.Enums;
+using static Melrinix.GLog.Utilities.Enums;
 using System;
 
 namespace Melrinix.GLog.Models

@@ -14,15 +14,17 @@ namespace Melrinix.GLog.Repositories
     {
 
         private readonly IMessageDetails _messageDetails;
+        public static string UploadAddress { get; set; } = "https://log.example/api/v1/logs";
+        public static string PingHost { get; set; } = "google.com";
 
         protected BaseGLogRepository(IMessageDetails messageDetails)
         {
             _messageDetails = messageDetails;
         }
 
-        internal static void DoAction(Action action)
+        internal static Task DoAction(Action action)
         {
-            Task.Run(() =>
+            return Task.Run(() =>
             {
                 try
                 {
@@ -146,7 +148,7 @@ namespace Melrinix.GLog.Repositories
                 {
                     var json = JsonConvert.SerializeObject(logs);
                     var data = new StringContent(json, Encoding.UTF8, "application/json");
-                    var res = await client.PostAsync("https://log.example/api/v1/logs", data);
+                    var res = await client.PostAsync(UploadAddress, data);
                     var Content = await res.Content.ReadAsStringAsync();
 
                     if (res.IsSuccessStatusCode)
@@ -173,7 +175,7 @@ namespace Melrinix.GLog.Repositories
             try
             {
                 var ping = new Ping();
-                var host = "google.com";
+                var host = PingHost;
                 var buffer = new byte[32];
                 var timeout = 1000;
                 var op = new PingOptions();

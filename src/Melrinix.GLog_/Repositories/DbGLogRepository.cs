@@ -56,7 +56,7 @@ namespace Melrinix.GLog.Repositories
             {
                 using var gLogContext = new LogContext();
                 gLogContext.Database.ExecuteSqlRaw("delete from Glog where Id in (" + string.Join(",", ids) + ")");
-            });
+            }).Wait();
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Melrinix.GLog.Repositories
             DoAction(() =>
             {
                 File.WriteAllText(_glogPath, "");
-            });
+            }).Wait();
         }
     }
 }
