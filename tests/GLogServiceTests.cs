@@ -150,16 +150,24 @@ namespace Melrinix.GLog.Tests
                 logs.Select(Text).OrderBy(t => t));
         }
 
-        [Theory, InlineData("db", 2), InlineData("text", 0)]
-        public void Delete_RemovesGivenIdsFromDatabase_AndEmptiesTextFile(string store, int left)
+        [Theory, InlineData("db"), InlineData("text")]
+        public void Delete_RemovesOnlyTheGivenIds(string store)
         {
             var service = Service(store);
-            service.InsertBulk(Numbered(3));
+            var gLogs = Numbered(3);
+            if (store == "text")
+            {
+                // The database numbers its logs; in the file they keep the ids they were given.
+                gLogs[0].Id = 1;
+                gLogs[1].Id = 2;
+                gLogs[2].Id = 3;
+            }
+            service.InsertBulk(gLogs);
             var logs = WaitFor(service, 3);
 
             service.Delete(new[] { logs[1].Id });
 
-            Assert.Equal(logs.Where(l => l.Id != logs[1].Id).Take(left).Select(l => l.Id), service.GetByLimit().Select(l => l.Id));
+            Assert.Equal(logs.Where(l => l.Id != logs[1].Id).Select(l => l.Id), service.GetByLimit().Select(l => l.Id));
         }
 
         [Fact]
@@ -257,19 +265,20 @@ namespace Melrinix.GLog.Tests
         [Theory, InlineData("api/v1/wrong", "127.0.0.1"), InlineData("api/v1/logs", "log-server.invalid")]
         public async Task Upload_KeepsLogs_WhenServerAnswersErrorOrPingFails(string path, string pingHost)
         {
+            // 60 pending logs: more than one batch's worth, so a failed post must still end the upload.
             var service = Service("db");
-            service.LoginLog(1, 800, 600, 1);
-            WaitFor(service, 3);
+            service.InsertBulk(Numbered(60));
+            WaitFor(service, 60);
             var received = new List<string>();
             using var server = StartLogServer(out var prefix, received);
             try
             {
                 BaseGLogRepository.UploadAddress = prefix + path;
                 BaseGLogRepository.PingHost = pingHost;
-                await service.Upload();
+                await service.Upload().WaitAsync(TimeSpan.FromSeconds(30));
 
                 Assert.Empty(Sent(received, 1));
-                Assert.Equal(3, service.GetByLimit().Length);
+                Assert.Equal(60, service.GetByLimit().Length);
             }
             finally
             {

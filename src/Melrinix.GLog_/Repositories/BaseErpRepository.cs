@@ -151,14 +151,18 @@ namespace Melrinix.GLog.Repositories
                     var res = await client.PostAsync(UploadAddress, data);
                     var Content = await res.Content.ReadAsStringAsync();
 
+                    var ids = logs.Select(c => c.Id).ToArray();
                     if (res.IsSuccessStatusCode)
                     {
-                        var ids = logs.Select(c => c.Id).ToArray();
                         Delete(ids);
+                    }
+                    else
+                    {
+                        break;
                     }
 
                     logs = GetByLimit();
-                    if (logs.Length < 50)
+                    if (logs.Length < 50 || logs.Any(c => ids.Contains(c.Id)))
                     {
                         break;
                     }

@@ -72,7 +72,8 @@ namespace Melrinix.GLog.Repositories
         {
             DoAction(() =>
             {
-                File.WriteAllText(_glogPath, "");
+                var kept = GetByLimit().Where(c => !b.Contains(c.Id));
+                File.WriteAllText(_glogPath, string.Concat(kept.Select(c => string.Join("", _separator) + JsonConvert.SerializeObject(c) + Environment.NewLine)));
             }).Wait();
         }
     }
