@@ -265,7 +265,7 @@ namespace Melrinix.GLog.Tests
         [Theory, InlineData("api/v1/wrong", "127.0.0.1"), InlineData("api/v1/logs", "log-server.invalid")]
         public async Task Upload_KeepsLogs_WhenServerAnswersErrorOrPingFails(string path, string pingHost)
         {
-            // 60 pending logs: more than one batch's worth, so a failed post must still end the upload.
+            // 60 pending logs: 50 or more, so Upload would fetch another batch; a failed post must still end it.
             var service = Service("db");
             service.InsertBulk(Numbered(60));
             WaitFor(service, 60);
