@@ -18,8 +18,8 @@ namespace Melrinix.GLog.Data
         public DbSet<Models.GLog> GLog { get; set; }
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
-            string baseAddress = "Data Source=" + GetServerName() + ";Initial Catalog=" + _dbName + ";Persist Security Info=True;User ID = <user>; Password = <password>;";
-            optionsBuilder.UseSqlServer(baseAddress);
+            string connectionString = "Data Source=" + GetServerName() + ";Initial Catalog=" + _dbName + ";Persist Security Info=True;User ID = <user>; Password = <password>;";
+            optionsBuilder.UseSqlServer(connectionString);
         }
 
         private static string GetServerName()

@@ -140,7 +140,7 @@ namespace Melrinix.GLog.Repositories
         {
             try
             {
-                if (!PingGoogle())
+                if (!CanPingHost())
                     return;
                 var client = GetHttpClient();
                 var logs = GetByLimit();
@@ -174,7 +174,7 @@ namespace Melrinix.GLog.Repositories
             }
         }
 
-        private static bool PingGoogle()
+        private static bool CanPingHost()
         {
             try
             {

@@ -23,18 +23,18 @@ namespace Melrinix.GLog.Repositories
 
                 string fileText = File.ReadAllText(_glogPath);
                 fileText = fileText.Replace("Sales.Model.GeneralLog.GLog", "");
-                var glogs = fileText.Split(_separator, StringSplitOptions.None);
+                var entries = fileText.Split(_separator, StringSplitOptions.None);
                 var gLogs = new List<Models.GLog>();
 
-                foreach (var glog in glogs)
+                foreach (var entry in entries)
                 {
-                    if (string.IsNullOrEmpty(glog?.Trim()))
+                    if (string.IsNullOrEmpty(entry?.Trim()))
                     {
                         continue;
                     }
                     try
                     {
-                        gLogs.Add(JsonConvert.DeserializeObject<Models.GLog>(glog));
+                        gLogs.Add(JsonConvert.DeserializeObject<Models.GLog>(entry));
                     }
                     catch
                     {
@@ -68,11 +68,11 @@ namespace Melrinix.GLog.Repositories
                 File.AppendAllText(_glogPath, text);
             });
         }
-        public override void Delete(long[] b)
+        public override void Delete(long[] ids)
         {
             DoAction(() =>
             {
-                var kept = GetByLimit().Where(c => !b.Contains(c.Id));
+                var kept = GetByLimit().Where(c => !ids.Contains(c.Id));
                 File.WriteAllText(_glogPath, string.Concat(kept.Select(c => string.Join("", _separator) + JsonConvert.SerializeObject(c) + Environment.NewLine)));
             }).Wait();
         }
