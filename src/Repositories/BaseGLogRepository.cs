@@ -102,9 +102,9 @@ namespace Melrinix.GLog.Repositories
         {
             var logs = new[]
             {
-                (Models.GLog)GetUsersLog(usersCount),
-                (Models.GLog)GetScreenLog(width, height),
-                (Models.GLog)GetDonglesNumberLog(donglesNumber)
+                GetUsersLog(usersCount),
+                GetScreenLog(width, height),
+                GetDonglesNumberLog(donglesNumber)
             };
 
             InsertBulk(logs);
@@ -149,7 +149,6 @@ namespace Melrinix.GLog.Repositories
                     var json = JsonConvert.SerializeObject(logs);
                     var data = new StringContent(json, Encoding.UTF8, "application/json");
                     var res = await client.PostAsync(UploadAddress, data);
-                    var Content = await res.Content.ReadAsStringAsync();
 
                     var ids = logs.Select(c => c.Id).ToArray();
                     if (res.IsSuccessStatusCode)

@@ -63,7 +63,7 @@ namespace Melrinix.GLog.Repositories
         {
             DoAction(() =>
             {
-                var text = string.Join("", _separator) + string.Join(string.Join("", _separator) ?? "", gLogs.Select(c => $"{JsonConvert.SerializeObject(c)}{Environment.NewLine}"));
+                var text = string.Join("", _separator) + string.Join(string.Join("", _separator), gLogs.Select(c => $"{JsonConvert.SerializeObject(c)}{Environment.NewLine}"));
 
                 File.AppendAllText(_glogPath, text);
             });
